@@ -1,0 +1,71 @@
+using CSharpShellCore;
+using cymedor.Avatars;
+using Newtonsoft.Json;
+
+namespace cymedor
+{
+    public class ProfileManager
+    {
+        /// <summary>
+        /// One profile file per user profile folder.
+        /// </summary>
+        public static readonly string savePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "dotakuUserData.json");
+
+        public static async Task<Profile> CreateNewProfile()
+        {
+            Console.WriteLine("Создана новая учетная запись.");
+            Profile profile = new Profile();
+
+            App.profile = profile;
+            
+            SetUpProfile();
+
+            return profile;
+        }
+
+        /// <summary>
+        /// Not awaited by CreateNewProfile, so the profile may be returned before setup and saving
+        /// complete.
+        /// </summary>
+        private static async void SetUpProfile()
+        {
+            App.profile.userName = "unknown";
+
+            FolderSystem.CreateNewFolder("Недавние");
+            FolderSystem.CreateNewFolder("Сохраненные");
+
+            // Works only because CreateNewFolder above added these keys.
+            App.profile.folders["Недавние"].description = "В этой папке хранится манга, которую Вы начали читать.";
+            App.profile.folders["Сохраненные"].description = "В этой папке хранится вся скаченная Вами манга. Тайтлы останутся на устройстве даже после удаления приложения.";
+
+            // Marks the two default folders as system folders.
+            App.profile.folders["Недавние"].isSystemly = true;
+            App.profile.folders["Сохраненные"].isSystemly = true;
+
+            App.profile.redTags = new() { "Gore", "Sexual Violence", "Loli", "Incest", "Shota"};
+
+            AvatarsManager.SetAvatarFirstTime();
+
+            App.profile.SaveProfile();
+        }
+
+        /// <summary>
+        /// Missing file creates and saves a fresh profile instead of failing.
+        /// </summary>
+        public static async Task<Profile> LoadProfile()
+        {
+            if (File.Exists(savePath))
+            {
+                Profile profile = JsonConvert.DeserializeObject<Profile>(File.ReadAllText(savePath));
+                Console.WriteLine("Учетная запись " + profile.userName + " загружена.");
+
+                return profile;
+            }
+            else
+            {
+                return await CreateNewProfile();
+            }
+        }
+
+    }
+}
