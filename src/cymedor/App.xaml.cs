@@ -50,7 +50,7 @@ public partial class App : Application
         settings = SettingsManager.LoadSettings().Result;
     }
 
-    private void LoadTheme()
+    internal void LoadTheme()
     {
         // materialYouColors is filled only on Android 12 (API 31) or later, so the branch below
         // checks the same level before reading it.

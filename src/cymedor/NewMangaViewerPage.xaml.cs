@@ -13,7 +13,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
-using Console = CSharpShellCore.Console;
 
 namespace cymedor;
 

@@ -1,7 +1,5 @@
 using CommunityToolkit.Maui.Views;
 using CSharpShellCore;
-using DOTAKU.Data;
-using DOTAKU.Pages.PopUps;
 using cymedor.Avatars;
 
 namespace cymedor;
@@ -47,7 +45,7 @@ public partial class ProfilePage : ContentPage
         {
             // The popup is shown before the deletion is awaited, so the farewell uses the old user
             // name.
-            NotificationPopup popup = new NotificationPopup("С концами", "Прощайте, " + App.profile.userName + ". По вашим же требованиям мы НЕ будем помнить о Вас...", inDuration: 7000);
+            NotificationPopup popup = new NotificationPopup("С концами", "Прощайте, " + App.profile.userName + ". По вашим же требованиям мы НЕ будем помнить о Вас...", duration: 7000);
             this.ShowPopup(popup);
             await App.profile.DeleteProfile();
             Toast.MakeText("Все данные удалены").Show();

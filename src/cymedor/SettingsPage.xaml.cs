@@ -1,12 +1,10 @@
 using CommunityToolkit.Maui.Views;
 using CSharpShellCore;
-using DOTAKU.Pages.PopUps;
 using Github.Api;
 using Github;
 using MauiLib;
 using Plugin.Maui.Audio;
 using DOTAKU.Pages;
-using DOTAKU.Data;
 
 namespace cymedor;
 
@@ -95,7 +93,7 @@ public partial class SettingsPage : ContentPage
             Button button = new Button();
             button.Text = "Мне 18 лет и больше";
             button.Clicked += ForceNsfw;
-            NotificationPopup popup = new NotificationPopup("Внимание!", "Вы собираетесь включить отображение контента, предназначенного только для взрослых (18+).\n\nВключая эту опцию, вы подтверждаете, что вам исполнилось 18 лет и вы осознаёте, что можете увидеть контент для взрослых.\n\nВы можете отключить NSFW-контент в любое время в настройках.", button: button);
+            NotificationPopup popup = new NotificationPopup("Внимание!", "Вы собираетесь включить отображение контента, предназначенного только для взрослых (18+).\n\nВключая эту опцию, вы подтверждаете, что вам исполнилось 18 лет и вы осознаёте, что можете увидеть контент для взрослых.\n\nВы можете отключить NSFW-контент в любое время в настройках.", singleButton: button);
             this.ShowPopup(popup);
             // Setting this to false raises Toggled again and takes the else branch, which saves
             // false.

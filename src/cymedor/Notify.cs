@@ -1,0 +1,8 @@
+namespace cymedor
+{
+    public class Notify
+    {
+        public string header;
+        public string message;
+    }
+}

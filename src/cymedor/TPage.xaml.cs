@@ -1,0 +1,9 @@
+namespace cymedor;
+
+public partial class TPage : TabbedPage
+{
+    public TPage()
+    {
+        InitializeComponent();
+    }
+}
