@@ -6,7 +6,7 @@ public static class Ui
     private static string Root => Path.Combine(AppContext.BaseDirectory, "Assets");
 
     public static string[] Assets => Directory.GetFiles(Root, "*", SearchOption.AllDirectories)
-        .Select(file => Path.GetRelativePath(Root, file)).ToArray();
+        .Select(file => Path.GetRelativePath(Root, file)).Order().ToArray();
 
     public static Stream GetAsset(string path) => File.OpenRead(Path.Combine(Root, path));
 }

@@ -39,15 +39,15 @@ public class PhoneDevice : IMauiContext
         Environment.SetEnvironmentVariable("HOME", device.Home);
         device.Ui.Attach();
         device.Ui.AfterEach = device.GiveHandlers;
+        device.Ui.WaitsForUser = () => device.Dialog != null || device.FilePicker.Pending != null;
         device.Network.Set(online);
 
         var services = new ServiceCollection();
         services.AddSingleton<IAnimationManager>(new AnimationManager(new UiTicker(device.Ui)));
         services.AddKeyedSingleton<Func<Page, AlertArguments, Task<bool>>>("Microsoft.Maui.Controls.DisplayAlert",
-            (_, _) => (page, alert) => device.Ask("alert", alert.Title + ": " + alert.Message, alert.Accept, alert.Cancel)
-                .ContinueWith(answer => answer.Result == alert.Accept && alert.Accept != null));
+            (_, _) => async (page, alert) => await device.Ask("alert", alert.Title + ": " + alert.Message, alert.Accept, alert.Cancel) is string answer && answer == alert.Accept);
         services.AddKeyedSingleton<Func<Page, ActionSheetArguments, Task<string>>>("Microsoft.Maui.Controls.DisplayActionSheet",
-            (_, _) => (page, sheet) => device.Ask("action sheet", sheet.Title, [.. sheet.Buttons, sheet.Destruction, sheet.Cancel]));
+            (_, _) => async (page, sheet) => await device.Ask("action sheet", sheet.Title, [.. sheet.Buttons, sheet.Destruction, sheet.Cancel]));
         device.Services = services.BuildServiceProvider();
 
         DispatcherProvider.SetCurrent(device.Ui);
@@ -60,6 +60,7 @@ public class PhoneDevice : IMauiContext
         SetStatic(typeof(AppInfo), "SetCurrent", new DeviceAppInfo(typeof(cymedor.App).Assembly));
         SetStatic(typeof(FileSystem), "SetCurrent", new DeviceFileSystem(device.Home));
         SetStatic(typeof(DeviceInfo), "SetCurrent", new DeviceInfoStandIn());
+        PlatformFiles.Install();
         return device;
     }
 

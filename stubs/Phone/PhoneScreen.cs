@@ -41,27 +41,46 @@ public class PhoneScreen(PhoneDevice device)
 
     private void Walk(Element element, StringBuilder text, int depth)
     {
-        if (element == null || element is VisualElement { IsVisible: false }) return;
-        string line = Describe(element);
+        if (Hidden(element)) return;
+        var children = Children(element).Where(child => !Hidden(child)).ToList();
+        // A row of plain views shows on one line.
+        if (element is HorizontalStackLayout or StackLayout { Orientation: StackOrientation.Horizontal } && children.All(child => !Children(child).Any()))
+        {
+            text.Append(' ', depth * 2).AppendLine(string.Join("   ", children.Select(Line).Where(line => line != null)));
+            return;
+        }
+        string own = Line(element);
+        if (own != null) text.Append(' ', depth * 2).AppendLine(own);
+        foreach (var child in children) Walk(child, text, own != null ? depth + 1 : depth);
+    }
+
+    private static bool Hidden(Element element) => element == null || element is VisualElement { IsVisible: false };
+
+    // A collection view's items are shown through its item template.
+    private static IEnumerable<Element> Children(Element element)
+    {
+        if (element is CollectionView collection)
+        {
+            if (collection.ItemsSource == null || collection.ItemTemplate == null) return [];
+            return collection.ItemsSource.Cast<object>().Select(item =>
+            {
+                var itemView = (View)collection.ItemTemplate.CreateContent();
+                itemView.BindingContext = item;
+                return itemView;
+            }).ToList();
+        }
+        return ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>();
+    }
+
+    private string Line(Element element)
+    {
+        string line = Describe(element)?.Replace("\n", " ⏎ ");
         if (element is View view && IsTouchable(view))
         {
             line = "[" + touchables.Count + "] " + (line ?? element.GetType().Name);
             touchables.Add(view);
         }
-        if (line != null) text.Append(' ', depth * 2).AppendLine(line);
-        else depth--;
-        if (element is CollectionView collection && collection.ItemsSource != null && collection.ItemTemplate != null)
-        {
-            foreach (var item in collection.ItemsSource)
-            {
-                var itemView = (View)collection.ItemTemplate.CreateContent();
-                itemView.BindingContext = item;
-                Walk(itemView, text, depth + 1);
-            }
-            return;
-        }
-        foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
-            Walk(child, text, depth + 1);
+        return line;
     }
 
     private static string Describe(Element element) => element switch
@@ -137,7 +156,8 @@ public class PhoneScreen(PhoneDevice device)
             case Switch toggle: toggle.IsToggled = !toggle.IsToggled; break;
             case CheckBox check: check.IsChecked = !check.IsChecked; break;
             default:
-                var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().First(tap => tap.NumberOfTapsRequired == taps);
+                var gesture = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(tap => tap.NumberOfTapsRequired == taps)
+                    ?? throw new ArgumentOutOfRangeException(nameof(taps));
                 typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic)
                     .Invoke(gesture, [view, null]);
                 break;
@@ -154,11 +174,10 @@ public class PhoneScreen(PhoneDevice device)
             return;
         }
         var entry = (Entry)view;
-        var focused = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-        entry.SetValue(focused, true);
+        ((IView)entry).IsFocused = true;
         entry.Text = text;
         entry.SendCompleted();
-        entry.SetValue(focused, false);
+        ((IView)entry).IsFocused = false;
     }
 
     public static void Scroll(CollectionView collection)

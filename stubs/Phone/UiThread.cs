@@ -7,11 +7,19 @@ namespace Phone;
 
 public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 {
-    private readonly BlockingCollection<Action> queue = new();
+    // Timer ticks are background work: they do not keep the phone from settling.
+    private readonly BlockingCollection<(Action action, bool background)> queue = new();
     public Thread Thread { get; private set; }
 
     // Runs after each piece of work (the phone gives new pages their handlers there).
     public Action AfterEach;
+
+    // Async void methods of the app still running; the phone settles once they end, unless they wait for the user.
+    private int operations;
+    public Func<bool> WaitsForUser = () => false;
+
+    public override void OperationStarted() => Interlocked.Increment(ref operations);
+    public override void OperationCompleted() => Interlocked.Decrement(ref operations);
 
     public void Attach()
     {
@@ -19,7 +27,7 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
         SetSynchronizationContext(this);
     }
 
-    public override void Post(SendOrPostCallback d, object state) => queue.Add(() => d(state));
+    public override void Post(SendOrPostCallback d, object state) => queue.Add((() => d(state), false));
 
     public override void Send(SendOrPostCallback d, object state)
     {
@@ -27,23 +35,30 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
         else
         {
             using var done = new ManualResetEventSlim();
-            queue.Add(() => { try { d(state); } finally { done.Set(); } });
+            queue.Add((() => { try { d(state); } finally { done.Set(); } }, false));
             done.Wait();
         }
     }
 
     public override SynchronizationContext CreateCopy() => this;
 
-    // Runs posted work until none has come for the quiet time, or until the limit.
+    // Runs posted work until no foreground work has come for the quiet time, or until the limit.
     public void Pump(TimeSpan quiet, TimeSpan limit)
     {
         var end = DateTime.UtcNow + limit;
-        while (DateTime.UtcNow < end)
+        var quietEnd = DateTime.UtcNow + quiet;
+        while (true)
         {
-            var left = end - DateTime.UtcNow;
-            if (!queue.TryTake(out var action, left < quiet ? left : quiet)) return;
-            action();
+            var left = (quietEnd < end ? quietEnd : end) - DateTime.UtcNow;
+            if (left <= TimeSpan.Zero || !queue.TryTake(out var work, left))
+            {
+                if (DateTime.UtcNow >= end || operations == 0 || WaitsForUser()) return;
+                quietEnd = DateTime.UtcNow + quiet;
+                continue;
+            }
+            work.action();
             AfterEach?.Invoke();
+            if (!work.background) quietEnd = DateTime.UtcNow + quiet;
         }
     }
 
@@ -55,13 +70,13 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
 
     public bool Dispatch(Action action)
     {
-        queue.Add(action);
+        queue.Add((action, false));
         return true;
     }
 
     public bool DispatchDelayed(TimeSpan delay, Action action)
     {
-        Task.Delay(delay).ContinueWith(_ => queue.Add(action));
+        Task.Delay(delay).ContinueWith(_ => queue.Add((action, false)));
         return true;
     }
 
@@ -81,12 +96,12 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
         public void Start()
         {
             Stop();
-            timer = new System.Threading.Timer(_ => thread.Dispatch(() =>
+            timer = new System.Threading.Timer(_ => thread.queue.Add((() =>
             {
                 if (!IsRunning) return;
                 if (!IsRepeating) Stop();
                 Tick?.Invoke(this, EventArgs.Empty);
-            }), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            }, true)), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
         }
 
         public void Stop()
