@@ -56,6 +56,13 @@ public static class PhoneRun
         device.Ui.Settle();
     }
 
+    // Runs the phone's main thread until the app's task ends.
+    public static T Await<T>(this PhoneDevice device, Task<T> task)
+    {
+        while (!task.IsCompleted) device.Ui.Pump(TimeSpan.FromMilliseconds(20), TimeSpan.FromMilliseconds(20));
+        return task.Result;
+    }
+
     public static bool Showed(string message)
     {
         lock (Screen.Messages) return Screen.Messages.Contains(message);

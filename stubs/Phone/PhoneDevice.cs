@@ -23,6 +23,9 @@ public class PhoneDevice : IMauiContext
     public DeviceConnectivity Network { get; } = new();
     public DeviceFilePicker FilePicker { get; } = new();
     public Application App { get; private set; }
+
+    // The web-service stand-ins, started once in this process unless every address variable is already set.
+    public static WebApis.Server Web { get; private set; }
     public Window Window { get; private set; }
 
     // An alert or action sheet waiting for one of its buttons.
@@ -31,12 +34,19 @@ public class PhoneDevice : IMauiContext
     public IServiceProvider Services { get; private set; }
     public IMauiHandlersFactory Handlers => null;
 
-    // Steps 1 and 3: the device folder behind HOME and the device's services.
+    // Steps 1 to 3: the device folder behind HOME, the web services and the device's services.
     public static PhoneDevice Install(string home, bool online = true)
     {
         var device = Current = new PhoneDevice();
         device.Home = Directory.CreateDirectory(home).FullName;
         Environment.SetEnvironmentVariable("HOME", device.Home);
+        // Step 2: the web services, answering only while the device has a network.
+        if (Web == null && WebApis.Server.Services.Keys.Any(variable => string.IsNullOrEmpty(Environment.GetEnvironmentVariable(variable))))
+        {
+            Web = new WebApis.Server();
+            Web.SetAddressVariables();
+        }
+        device.Network.ConnectivityChanged += (_, e) => { if (Web != null) Web.Online = e.NetworkAccess == NetworkAccess.Internet; };
         device.Ui.Attach();
         device.Ui.AfterEach = device.GiveHandlers;
         device.Ui.WaitsForUser = () => device.Dialog != null || device.FilePicker.Pending != null;

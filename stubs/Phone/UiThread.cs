@@ -11,7 +11,7 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
     private readonly BlockingCollection<(Action action, bool background)> queue = new();
     public Thread Thread { get; private set; }
 
-    // Runs after each piece of work (the phone gives new pages their handlers there).
+    // Runs before each piece of work and before waiting (the phone gives new pages their handlers there).
     public Action AfterEach;
 
     // Async void methods of the app still running; the phone settles once they end, unless they wait for the user.
@@ -49,6 +49,7 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
         var quietEnd = DateTime.UtcNow + quiet;
         while (true)
         {
+            AfterEach?.Invoke();
             var left = (quietEnd < end ? quietEnd : end) - DateTime.UtcNow;
             if (left <= TimeSpan.Zero || !queue.TryTake(out var work, left))
             {
@@ -57,7 +58,6 @@ public class UiThread : SynchronizationContext, IDispatcher, IDispatcherProvider
                 continue;
             }
             work.action();
-            AfterEach?.Invoke();
             if (!work.background) quietEnd = DateTime.UtcNow + quiet;
         }
     }
