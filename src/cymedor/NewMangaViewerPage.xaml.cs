@@ -174,7 +174,7 @@ public partial class NewMangaViewerPage : ContentPage
 
             // Offline, each subfolder of the title folder is one volume and each of its subfolders
             // is one chapter, named by number; chapter ids are not available here.
-            foreach (string folder in Directory.GetDirectories( savePath ))
+            foreach (string folder in Directory.Exists(savePath) ? Directory.GetDirectories( savePath ) : [])
             {
                 string volumeNumber = new DirectoryInfo(folder).Name;
             
@@ -218,7 +218,7 @@ public partial class NewMangaViewerPage : ContentPage
                 
                 // Falls back to the first downloaded chapter; an empty list shows an error and
                 // closes the page, because no chapter can be opened.
-                if (contentList[historyData.contentIndex] != null)
+                if (contentList.ElementAtOrDefault(historyData.contentIndex) != null)
                 {
                     path = App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + contentList[historyData.contentIndex].volume.volume + "/" 
                            + contentList[historyData.contentIndex].chapter.chapter;
@@ -430,10 +430,11 @@ public partial class NewMangaViewerPage : ContentPage
     {
         try
         {
-            // This checks the folder of the current chapter, not the next one, yet the result
-            // decides how the next chapter is loaded.
-            bool isHaveToLocalStorage = Directory.Exists(App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + contentList[historyData.contentIndex].volume.volume + "/"
-                                                         + contentList[historyData.contentIndex].chapter.chapter);
+            // The folder of the next chapter (the current one's after the last) decides how the next
+            // chapter is loaded.
+            ContentData nextContent = contentList.ElementAtOrDefault(historyData.contentIndex + 1) ?? contentList[historyData.contentIndex];
+            bool isHaveToLocalStorage = Directory.Exists(App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + nextContent.volume.volume + "/"
+                                                         + nextContent.chapter.chapter);
             
             if (App.isOnline == false && isHaveToLocalStorage == false)
             {

@@ -22,6 +22,8 @@ public partial class Server
     public static readonly Dictionary<string, string> Services = new()
     {
         ["GITHUB_API"] = "/github",
+        ["MANGADEX_API"] = "/mangadex",
+        ["MANGADEX_UPLOADS"] = "/uploads",
     };
 
     public Server(int port = 0)
@@ -69,12 +71,15 @@ public partial class Server
             object answer = path.Length < 2 ? null : path[0] switch
             {
                 "github" => GitHub(path[1].Split('/')),
+                "mangadex" => MangaDex(path[1].Split('/'), context.Request.QueryString),
+                "uploads" => Uploads(path[1].Split('/')),
                 _ => null
             };
             switch (answer)
             {
                 case null: Send(context, 404, "application/json", Encoding.UTF8.GetBytes("{\"message\":\"Not Found\"}")); break;
                 case byte[] file: Send(context, 200, MimeType(context.Request.Url.AbsolutePath), file); break;
+                case string text: Send(context, 200, "text/plain", Encoding.UTF8.GetBytes(text)); break;
                 default: Send(context, 200, "application/json", Encoding.UTF8.GetBytes(answer.ToString())); break;
             }
         }

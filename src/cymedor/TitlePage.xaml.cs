@@ -1,0 +1,71 @@
+using cymedor.Animator;
+using cymedor.Enums;
+using MangaDex;
+using MangaDex.Api;
+
+namespace cymedor;
+
+public partial class TitlePage : ContentPage
+{
+    private Manga manga;
+
+    public TitlePage(Manga manga)
+    {
+        InitializeComponent();
+        this.manga = manga;
+        titleLabel.Text = manga.attributes.title.First().Value;
+
+        // Offline the page shows what lies on the device: a downloaded title's cover.
+        string localCover = App.settings.storage.savePath + "/Manga/" + titleLabel.Text + "/cover.png";
+        if (App.isOnline)
+        {
+            LoadOnlineInfo();
+        }
+        else if (File.Exists(localCover))
+        {
+            cover.Source = fullscreenCoverImage.Source = ImageSource.FromFile(localCover);
+        }
+
+        Animations.ShowTitlePageBlocks(coverBlock);
+        Animations.ShowTitlePageBlocks(chaptersBlock);
+
+        if (App.settings.customization.isAutoOpenReader)
+        {
+            // Runs once this page is on the screen.
+            Dispatcher.Dispatch(() => OpenReader(this, EventArgs.Empty));
+        }
+    }
+
+    private async void LoadOnlineInfo()
+    {
+        cover.Source = await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.medium);
+        fullscreenCoverImage.Source = await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.original);
+
+        // The same language as the reader's: Russian unless the title has no Russian translation.
+        Languages language = manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en;
+        VolumesResponse volumesResponse = await MangaDexApi.GetMangaVolumesAsync(manga, language);
+
+        foreach (VolumeData volume in volumesResponse.volumes.Values.Reverse())
+        {
+            foreach (ChapterData chapter in volume.chapters.Values.Reverse())
+            {
+                chaptersLayout.Add(new Label { Text = "Том " + volume.volume + "   Глава " + chapter.chapter, TextColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].secondary) });
+            }
+        }
+    }
+
+    private async void ToggleFullscreenCover(object sender, TappedEventArgs e)
+    {
+        await Animations.ToggleFullscreenCover(fullscreenCover, fullscreenCoverImage);
+    }
+
+    private async void OpenReader(object sender, EventArgs e)
+    {
+        await Navigation.PushModalAsync(new NewMangaViewerPage(manga));
+    }
+
+    private async void ClosePage(object sender, EventArgs e)
+    {
+        await Navigation.PopModalAsync();
+    }
+}
