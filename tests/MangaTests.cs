@@ -63,7 +63,7 @@ public class MangaTests
         var device = PhoneRun.StartUser();
         var title = OpenGarden(device);
         Assert.Contains(title.All<Label>(), label => label.Text == "Sakura Garden");
-        Assert.Equal(["Том 1   Глава 1", "Том 1   Глава 2", "Том 2   Глава 3"], title.FindByName<VerticalStackLayout>("chaptersLayout").Cast<Label>().Select(label => label.Text));
+        Assert.Equal(["Том 1   Глава 1", "Том 1   Глава 2", "Том 2   Глава 3"], title.FindByName<VerticalStackLayout>("chaptersLayout").All<Label>().Select(label => label.Text));
         var cover = title.FindByName<Image>("cover");
         Assert.EndsWith("/uploads/covers/sakura-garden/cover.png.512.jpg", ((UriImageSource)cover.Source).Uri.ToString());
 
@@ -178,6 +178,8 @@ public class MangaTests
         var manga = App.profile.folders["Недавние"].titles;
         manga.Add(JsonConvert.DeserializeObject<Manga>(File.ReadAllText(Path.Combine(PhoneDevice.Web.DataFolder, "mangadex/manga/sakura-garden.json"))));
         string chapter = DownloadedChapter("1", "1", "0.png", "1.png");
+        DownloadedChapter("1", "10", "0.png");
+        DownloadedChapter("1", "2", "0.png");
         File.WriteAllText(ProfileManager.savePath, JsonConvert.SerializeObject(App.profile));
 
         device = PhoneRun.Start(fresh: false, online: false);
@@ -192,7 +194,7 @@ public class MangaTests
 
         var reader = Read(device);
         Assert.Equal([Path.Combine(chapter, "0.png"), Path.Combine(chapter, "1.png")], Pages(reader).Order());
-        Assert.Equal(["Том: 1   Глава: 1"], reader.FindByName<Picker>("chaptersPicker").ItemsSource.Cast<string>());
+        Assert.Equal(["Том: 1   Глава: 1", "Том: 1   Глава: 2", "Том: 1   Глава: 10"], reader.FindByName<Picker>("chaptersPicker").ItemsSource.Cast<string>());
     }
 
     [Fact]

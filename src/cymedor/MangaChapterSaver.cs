@@ -1,4 +1,3 @@
-using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics.Text;
 using Microsoft.Maui.ApplicationModel;
 using Plugin.Maui.Audio;
@@ -137,8 +136,11 @@ namespace cymedor
             timer.Stop();
 
 
-            // Keyed by title text; a repeated download adds a duplicate entry.
+            // Keyed by title text; a repeated download adds a duplicate entry. The folder of downloads
+            // holds the title once.
             App.profile.savedManga.Add(manga.attributes.title.First().Value);
+            FolderSystem.AddTitleInFolder("Сохраненные", manga);
+            await App.profile.SaveProfile();
 
             page.downloadCloseButton.IsVisible = true;
             page.downloadPauseButton.IsVisible = false;

@@ -173,14 +173,15 @@ public partial class NewMangaViewerPage : ContentPage
             string savePath = App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value;
 
             // Offline, each subfolder of the title folder is one volume and each of its subfolders
-            // is one chapter, named by number; chapter ids are not available here.
-            foreach (string folder in Directory.Exists(savePath) ? Directory.GetDirectories( savePath ) : [])
+            // is one chapter, named by number and taken in that order, as online; chapter ids are not
+            // available here.
+            foreach (string folder in (Directory.Exists(savePath) ? Directory.GetDirectories( savePath ) : []).OrderBy(FolderNumber))
             {
                 string volumeNumber = new DirectoryInfo(folder).Name;
             
                 Console.WriteLine(folder + "\n" + volumeNumber);
 
-                foreach (string chapter in Directory.GetDirectories(savePath + "/" + volumeNumber))
+                foreach (string chapter in Directory.GetDirectories(savePath + "/" + volumeNumber).OrderBy(FolderNumber))
                 {
                     DirectoryInfo chapterDir = new DirectoryInfo(chapter);
                     string chapterNumber = chapterDir.Name;
@@ -203,6 +204,9 @@ public partial class NewMangaViewerPage : ContentPage
             }
         }
     }
+
+    private static double FolderNumber(string folder) =>
+        double.TryParse(new DirectoryInfo(folder).Name, System.Globalization.CultureInfo.InvariantCulture, out double number) ? number : double.MaxValue;
 
     private async Task FillObservableCollection(bool isFromLocalStorage)
     {

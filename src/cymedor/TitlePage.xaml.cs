@@ -8,6 +8,7 @@ namespace cymedor;
 public partial class TitlePage : ContentPage
 {
     private Manga manga;
+    private Dictionary<CheckBox, string> chapterChoices = new Dictionary<CheckBox, string>();
 
     public TitlePage(Manga manga)
     {
@@ -49,9 +50,26 @@ public partial class TitlePage : ContentPage
         {
             foreach (ChapterData chapter in volume.chapters.Values.Reverse())
             {
-                chaptersLayout.Add(new Label { Text = "Том " + volume.volume + "   Глава " + chapter.chapter, TextColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].secondary) });
+                CheckBox choice = new CheckBox { Color = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].primary) };
+                chapterChoices[choice] = chapter.id;
+                chaptersLayout.Add(new HorizontalStackLayout
+                {
+                    choice,
+                    new Label { Text = "Том " + volume.volume + "   Глава " + chapter.chapter, VerticalOptions = LayoutOptions.Center, TextColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].secondary) }
+                });
             }
         }
+        downloadButton.IsVisible = true;
+    }
+
+    private void DownloadChapters(object sender, EventArgs e)
+    {
+        MangaChapterSaver.SaveManga(manga, this, chapterChoices.Where(choice => choice.Key.IsChecked).Select(choice => choice.Value).ToList());
+    }
+
+    private async void CloseDownloadStatus(object sender, EventArgs e)
+    {
+        await Animations.ToggleDownloadStatusPanel(downloadStatusView);
     }
 
     private async void ToggleFullscreenCover(object sender, TappedEventArgs e)
