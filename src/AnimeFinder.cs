@@ -10,7 +10,7 @@ using Anilist.Api;
 
 public static class AnimeFinder
 {
-    private const string ApiUrl = "https://api.trace.moe/search?cutBorders=1";
+    private static readonly string ApiUrl = (Environment.GetEnvironmentVariable("TRACEMOE_API") ?? "https://api.trace.moe") + "/search?cutBorders=1";
 
     public static async Task<NotificationPopup> PickAndSearchAnimeAsync()
     {

@@ -1,7 +1,6 @@
 using Android.Content;
 using Anilibria;
 using Anilibria.Api;
-using cymedor.Cards;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Newtonsoft.Json;
@@ -105,14 +104,14 @@ public partial class AnimeEpisodesPage : ContentPage
             // an external video player can take it; elsewhere the system launcher opens it.
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
-                Android.Net.Uri u = Android.Net.Uri.Parse("https://" + host + episode.hls[VideoQuality.sd]);
+                Android.Net.Uri u = Android.Net.Uri.Parse(url);
                 var intent = new Intent(Intent.ActionView);
                 intent.SetDataAndType(u, "application/vnd.apple.mpegurl");
                 Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.StartActivity(intent);
             }
             else
             {
-                await Launcher.Default.OpenAsync("https://" + host + episode.hls[VideoQuality.sd]);
+                await Launcher.Default.OpenAsync(url);
             }
         };
 

@@ -1,3 +1,6 @@
+using Anilibria;
+using Anilibria.Api;
+using CommunityToolkit.Maui.Views;
 using CSharpShellCore;
 using cymedor.Animator;
 using cymedor.Enums;
@@ -28,9 +31,10 @@ public partial class SearchPage : ContentPage
         searchResultLayout.Clear();
         await Animations.ToggleLoadingScreen(loadingScreen);
         List<Manga> titles = await MangaDexApi.SearchMangaAsync(searchEntry.Text);
+        List<Anime> animeTitles = await AnilibriaApi.SearchAnimeAsync(searchEntry.Text);
         await Animations.ToggleLoadingScreen(loadingScreen);
 
-        if (titles.Count == 0)
+        if (titles.Count == 0 && animeTitles.Count == 0)
         {
             searchResultLayout.Add(new Label { Text = "Ничего не найдено", TextColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].secondary) });
         }
@@ -38,13 +42,32 @@ public partial class SearchPage : ContentPage
 
         foreach (Manga manga in titles)
         {
-            Frame card = await CreateTitleCard(manga);
+            Frame card = CreateTitleCard(await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.small), manga.attributes.title.First().Value, () => new TitlePage(manga));
+            searchResultLayout.Add(card);
+            Animations.ShowTitleCards(card);
+        }
+        foreach (Anime anime in animeTitles)
+        {
+            Frame card = CreateTitleCard(AnilibriaApi.host + anime.posters[PosterSize.small].url, anime.names.ru, () => new AnimeEpisodesPage(anime));
             searchResultLayout.Add(card);
             Animations.ShowTitleCards(card);
         }
     }
 
-    private async Task<Frame> CreateTitleCard(Manga manga)
+    private async void FindAnimeByFrame(object sender, EventArgs e)
+    {
+        NotificationPopup popup = await AnimeFinder.PickAndSearchAnimeAsync();
+        if (popup != null)
+        {
+            this.ShowPopup(popup);
+        }
+        else
+        {
+            Toast.MakeText("Не удалось получить данные о найденном аниме").Show();
+        }
+    }
+
+    private Frame CreateTitleCard(string coverLink, string title, Func<Page> titlePage)
     {
         Frame card = new Frame
         {
@@ -59,14 +82,14 @@ public partial class SearchPage : ContentPage
                 Spacing = 10,
                 Children =
                 {
-                    new Image { Source = await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.small), WidthRequest = 60, HeightRequest = 90 },
-                    new Label { Text = manga.attributes.title.First().Value, FontSize = 18, VerticalOptions = LayoutOptions.Center }
+                    new Image { Source = coverLink, WidthRequest = 60, HeightRequest = 90 },
+                    new Label { Text = title, FontSize = 18, VerticalOptions = LayoutOptions.Center }
                 }
             }
         };
 
         TapGestureRecognizer tap = new TapGestureRecognizer();
-        tap.Tapped += async (object sender, TappedEventArgs e) => await Navigation.PushModalAsync(new TitlePage(manga));
+        tap.Tapped += async (object sender, TappedEventArgs e) => await Navigation.PushModalAsync(titlePage());
         card.GestureRecognizers.Add(tap);
         return card;
     }

@@ -187,8 +187,16 @@ public class PhoneScreen(PhoneDevice device)
         collection.SendRemainingItemsThresholdReached();
     }
 
+    // The back button closes the top popup first, as on Android.
     private void Back()
     {
+        Popup popup;
+        lock (Screen.Popups) popup = Screen.Popups.LastOrDefault();
+        if (popup != null)
+        {
+            popup.Close();
+            return;
+        }
         var modal = device.Window.Navigation.ModalStack.LastOrDefault();
         if (modal == null) device.Window.Page.SendBackButtonPressed();
         else if (!modal.SendBackButtonPressed()) device.Window.Navigation.PopModalAsync();

@@ -24,6 +24,10 @@ public partial class Server
         ["GITHUB_API"] = "/github",
         ["MANGADEX_API"] = "/mangadex",
         ["MANGADEX_UPLOADS"] = "/uploads",
+        ["TRACEMOE_API"] = "/tracemoe",
+        ["ANILIST_API"] = "/anilist",
+        ["ANILIBRIA_API"] = "/anilibria/v3",
+        ["ANILIBRIA_HOST"] = "/anilibria-host",
     };
 
     public Server(int port = 0)
@@ -68,11 +72,14 @@ public partial class Server
         try
         {
             var path = context.Request.Url.AbsolutePath.Trim('/').Split('/', 2);
-            object answer = path.Length < 2 ? null : path[0] switch
+            object answer = path.Length < 2 ? (path[0] == "anilist" ? Anilist(context.Request) : null) : path[0] switch
             {
                 "github" => GitHub(path[1].Split('/')),
                 "mangadex" => MangaDex(path[1].Split('/'), context.Request.QueryString),
                 "uploads" => Uploads(path[1].Split('/')),
+                "anilibria" => Anilibria(path[1].Split('/')[1..], context.Request.QueryString),
+                "anilibria-host" => AnilibriaHost(path[1]),
+                "tracemoe" => TraceMoe(path[1].Split('/'), context.Request),
                 _ => null
             };
             switch (answer)
