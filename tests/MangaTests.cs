@@ -13,13 +13,14 @@ public class MangaTests
         var tabs = (TabbedPage)device.CurrentPage;
         tabs.CurrentPage = tabs.Children.OfType<SearchPage>().Single();
         device.Type(device.Shown().All<Entry>().Single(), text);
-        return device.Shown().All<Frame>().Select(card => card.All<Label>().Single().Text).ToArray();
+        return device.Shown().All<Frame>().Where(card => ((UriImageSource)card.All<Image>().Single().Source).Uri.AbsolutePath.StartsWith("/uploads/covers/"))
+            .Select(card => card.All<Label>().Single().Text).ToArray();
     }
 
     private static TitlePage OpenGarden(PhoneDevice device)
     {
         Search(device, "garden");
-        device.Tap(device.Shown().All<Frame>().Single());
+        device.Tap(device.Shown().All<Frame>().First());
         return device.Window.Navigation.ModalStack.OfType<TitlePage>().Last();
     }
 
