@@ -199,6 +199,18 @@ public class MangaTests
     }
 
     [Fact]
+    public void DownloadedPagesComeInTheirNumbersOrder()
+    {
+        var device = PhoneRun.StartUser();
+        string[] pages = Enumerable.Range(0, 12).Select(page => page + ".png").ToArray();
+        string chapter = DownloadedChapter("1", "1", pages);
+        OpenGarden(device);
+        device.Network.Set(false);
+
+        Assert.Equal(pages.Select(page => Path.Combine(chapter, page)), Pages(Read(device)));
+    }
+
+    [Fact]
     public void PageLinksComeInFullAndDataSaverForms()
     {
         var chapter = new ChapterResponse { baseUrl = "https://node.example", chapter = new ChapterPages { hash = "h", data = ["a.png", "b.png"], dataSaver = ["a.jpg", "b.jpg"] } };

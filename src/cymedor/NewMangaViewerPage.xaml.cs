@@ -239,7 +239,8 @@ public partial class NewMangaViewerPage : ContentPage
                     return;
                 }
 
-                foreach (var image in Directory.GetFiles( path ))
+                // Pages are saved as 0.png … N.png and are taken in that number's order.
+                foreach (var image in Directory.GetFiles( path ).OrderBy(image => FolderNumber(System.IO.Path.GetFileNameWithoutExtension(image))))
                 {
                     imagesSource.Add(ImageSource.FromFile(image));
                 }
