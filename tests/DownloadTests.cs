@@ -8,7 +8,7 @@ namespace Tests;
 
 public class DownloadTests
 {
-    private static TitlePage OpenGarden(PhoneDevice device, Manga manga = null)
+    internal static TitlePage OpenGarden(PhoneDevice device, Manga manga = null)
     {
         manga ??= Garden(device);
         device.Shown().Navigation.PushModalAsync(new TitlePage(manga));
@@ -49,6 +49,34 @@ public class DownloadTests
         device.Tap(title.Button("Читать"));
         var pages = ((NewMangaViewerPage)device.CurrentPage).FindByName<CollectionView>("collectionView").ItemsSource.Cast<FileImageSource>();
         Assert.All(pages, page => Assert.StartsWith(Saved("Sakura Garden", "1", "1"), page.File));
+    }
+
+    [Fact]
+    public void OfflineReaderPastTheDownloadedChaptersGoesOnFromTheFirstOne()
+    {
+        var device = PhoneRun.StartUser();
+        var title = OpenGarden(device);
+        device.Tap(title.Button("Читать"));
+        var picker = device.CurrentPage.FindByName<Picker>("chaptersPicker");
+        picker.SelectedIndex = 2;
+        device.Ui.Settle();
+        device.Await(device.CurrentPage.Navigation.PopModalAsync());
+        var choices = title.All<CheckBox>().ToList();
+        device.Tap(choices[0]);
+        device.Tap(choices[2]);
+        device.Tap(title.Button("Скачать"));
+
+        device.Network.Set(false);
+        device.Tap(title.Button("Читать"));
+        var reader = (NewMangaViewerPage)device.CurrentPage;
+        picker = reader.FindByName<Picker>("chaptersPicker");
+        Assert.Equal(0, picker.SelectedIndex);
+        device.Tap(reader.FindByName<Button>("nextChapterButton"));
+
+        Assert.Null(device.Dialog);
+        Assert.Equal(1, picker.SelectedIndex);
+        var pages = reader.FindByName<CollectionView>("collectionView").ItemsSource.Cast<FileImageSource>();
+        Assert.StartsWith(Saved("Sakura Garden", "2", "3"), pages.Last().File);
     }
 
     [Fact]

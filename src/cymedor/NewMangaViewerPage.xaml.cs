@@ -220,8 +220,8 @@ public partial class NewMangaViewerPage : ContentPage
             {
                 string path;
                 
-                // Falls back to the first downloaded chapter; an empty list shows an error and
-                // closes the page, because no chapter can be opened.
+                // Falls back to the first downloaded chapter, and the history and the picker with it;
+                // an empty list shows an error and closes the page, because no chapter can be opened.
                 if (contentList.ElementAtOrDefault(historyData.contentIndex) != null)
                 {
                     path = App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + contentList[historyData.contentIndex].volume.volume + "/" 
@@ -229,6 +229,8 @@ public partial class NewMangaViewerPage : ContentPage
                 }
                 else if (contentList.Count > 0)
                 {
+                    historyData.contentIndex = 0;
+                    chaptersPicker.SelectedIndex = 0;
                     path = App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + contentList.First().volume.volume + "/" 
                            + contentList.First().chapter.chapter;
                 }
