@@ -37,6 +37,22 @@ public class ProfileTests
     }
 
     [Fact]
+    public void DeletedProfileKeepsTheDownloadedTitles()
+    {
+        var device = PhoneRun.StartUser();
+        var title = DownloadTests.OpenGarden(device);
+        device.Tap(title.All<CheckBox>().First());
+        device.Tap(title.Button("Скачать"));
+        device.Await(title.Navigation.PopModalAsync());
+
+        device.Tap(device.Shown().Button("Удалить профиль"));
+        device.Choose("Да, удалить!");
+
+        Assert.Equal("sakura-garden", Assert.Single(App.profile.folders["Сохраненные"].titles).id);
+        Assert.Equal("sakura-garden", Assert.Single(Saved().folders["Сохраненные"].titles).id);
+    }
+
+    [Fact]
     public void EmptyOrUnchangedNameIsNotSaved()
     {
         var device = PhoneRun.StartUser();

@@ -50,7 +50,8 @@ namespace cymedor
         }
 
         /// <summary>
-        /// The new profile replaces App.profile and writes a new file right away.
+        /// The new profile replaces App.profile and writes a new file right away; it keeps the titles
+        /// of «Сохраненные», whose files stay on the device.
         /// </summary>
         public async Task DeleteProfile()
         {
@@ -58,7 +59,7 @@ namespace cymedor
             
             Console.WriteLine("Профиль удален.");
 
-            App.profile = await ProfileManager.CreateNewProfile();
+            App.profile = await ProfileManager.CreateNewProfile(folders["Сохраненные"].titles);
         }
     }
 

@@ -1,6 +1,7 @@
 using CSharpShellCore;
 using cymedor.Avatars;
 using Newtonsoft.Json;
+using MangaDex;
 
 namespace cymedor
 {
@@ -11,14 +12,14 @@ namespace cymedor
         /// </summary>
         public static readonly string savePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "dotakuUserData.json");
 
-        public static async Task<Profile> CreateNewProfile()
+        public static async Task<Profile> CreateNewProfile(List<Manga> savedTitles = null)
         {
             Console.WriteLine("Создана новая учетная запись.");
             Profile profile = new Profile();
 
             App.profile = profile;
             
-            SetUpProfile();
+            SetUpProfile(savedTitles);
 
             return profile;
         }
@@ -27,7 +28,7 @@ namespace cymedor
         /// Not awaited by CreateNewProfile, so the profile may be returned before setup and saving
         /// complete.
         /// </summary>
-        private static async void SetUpProfile()
+        private static async void SetUpProfile(List<Manga> savedTitles)
         {
             App.profile.userName = "unknown";
 
@@ -37,6 +38,7 @@ namespace cymedor
             // Works only because CreateNewFolder above added these keys.
             App.profile.folders["Недавние"].description = "В этой папке хранится манга, которую Вы начали читать.";
             App.profile.folders["Сохраненные"].description = "В этой папке хранится вся скаченная Вами манга. Тайтлы останутся на устройстве даже после удаления приложения.";
+            App.profile.folders["Сохраненные"].titles = savedTitles ?? new List<Manga>();
 
             // Marks the two default folders as system folders.
             App.profile.folders["Недавние"].isSystemly = true;
