@@ -1,3 +1,4 @@
+using System.Reflection;
 using Phone;
 using Stubs;
 
@@ -18,6 +19,9 @@ public static class PhoneRun
         if (fresh && Directory.Exists(Home)) Directory.Delete(Home, true);
         lock (Screen.Messages) Screen.Messages.Clear();
         lock (Screen.Popups) Screen.Popups.Clear();
+        // Each start is a new process, where the app's static download counters begin at zero.
+        foreach (var counter in typeof(cymedor.MangaChapterSaver).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(field => field.Name.StartsWith("downloaded")))
+            counter.SetValue(null, Activator.CreateInstance(counter.FieldType));
         var device = PhoneDevice.Install(Home, online);
         device.StartApp();
         return device;
