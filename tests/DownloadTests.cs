@@ -47,8 +47,7 @@ public class DownloadTests
 
         device.Network.Set(false);
         device.Tap(title.Button("Читать"));
-        var pages = ((NewMangaViewerPage)device.CurrentPage).FindByName<CollectionView>("collectionView").ItemsSource.Cast<FileImageSource>();
-        Assert.All(pages, page => Assert.StartsWith(Saved("Sakura Garden", "1", "1"), page.File));
+        Assert.All(MangaTests.Pages((NewMangaViewerPage)device.CurrentPage), page => Assert.StartsWith(Saved("Sakura Garden", "1", "1"), page));
     }
 
     [Fact]
@@ -75,8 +74,7 @@ public class DownloadTests
 
         Assert.Null(device.Dialog);
         Assert.Equal(1, picker.SelectedIndex);
-        var pages = reader.FindByName<CollectionView>("collectionView").ItemsSource.Cast<FileImageSource>();
-        Assert.StartsWith(Saved("Sakura Garden", "2", "3"), pages.Last().File);
+        Assert.StartsWith(Saved("Sakura Garden", "2", "3"), MangaTests.Pages(reader).Last());
     }
 
     [Fact]

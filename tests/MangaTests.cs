@@ -30,7 +30,7 @@ public class MangaTests
         return (NewMangaViewerPage)device.CurrentPage;
     }
 
-    private static string[] Pages(NewMangaViewerPage reader) =>
+    internal static string[] Pages(NewMangaViewerPage reader) =>
         reader.FindByName<CollectionView>("collectionView").ItemsSource.Cast<ImageSource>()
             .Select(page => page is UriImageSource uri ? uri.Uri.AbsolutePath : ((FileImageSource)page).File).ToArray();
 
