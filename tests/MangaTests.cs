@@ -117,6 +117,17 @@ public class MangaTests
         Assert.Equal(["/uploads/data-saver/garden-3/1.png", "/uploads/data-saver/garden-3/2.png"], Pages(reader));
         device.Tap(next);
         Assert.True(PhoneRun.Showed("toast: Конец"));
+
+        // Neither a second tap past the end nor a failed load locks the picker.
+        device.Tap(next);
+        PhoneDevice.Web.Online = false;
+        picker.SelectedIndex = 1;
+        device.Ui.Settle();
+        device.Choose("ok");
+        PhoneDevice.Web.Online = true;
+        picker.SelectedIndex = 0;
+        device.Ui.Settle();
+        Assert.Equal(["/uploads/data-saver/garden-1/1.png", "/uploads/data-saver/garden-1/2.png"], Pages(reader));
     }
 
     [Fact]
@@ -196,6 +207,28 @@ public class MangaTests
         var reader = Read(device);
         Assert.Equal([Path.Combine(chapter, "0.png"), Path.Combine(chapter, "1.png")], Pages(reader).Order());
         Assert.Equal(["Том: 1   Глава: 1", "Том: 1   Глава: 2", "Том: 1   Глава: 10"], reader.FindByName<Picker>("chaptersPicker").ItemsSource.Cast<string>());
+    }
+
+    [Fact]
+    public void ReaderWithoutMangaDexReadsTheDownloadedChaptersOrSaysThereAreNone()
+    {
+        var device = PhoneRun.StartUser();
+        OpenGarden(device);
+        PhoneDevice.Web.Online = false;
+        try
+        {
+            Read(device);
+            Assert.True(PhoneRun.Showed("alert: Ошибка: Похоже, что нет загруженных глав. [ОК]"));
+            device.Choose("ОК");
+            Assert.IsType<TitlePage>(device.CurrentPage);
+
+            string chapter = DownloadedChapter("1", "2", "0.png");
+            Assert.Equal([Path.Combine(chapter, "0.png")], Pages(Read(device)));
+        }
+        finally
+        {
+            PhoneDevice.Web.Online = true;
+        }
     }
 
     [Fact]

@@ -152,7 +152,9 @@ public partial class NewMangaViewerPage : ContentPage
     {
         Console.WriteLine("Готовлю список контента...");
 
-        if (App.isOnline)
+        // Online with the API reachable, GetFirstInfo has fetched the volumes; otherwise (offline, or
+        // the API's health check failed) the chapters are the downloaded ones.
+        if (volumesResponse != null)
         {
             // Volumes and chapters are reversed, which assumes the API returns them newest first,
             // so that index 0 is the earliest chapter.
@@ -298,8 +300,20 @@ public partial class NewMangaViewerPage : ContentPage
         }
         catch (Exception ex)
         {
+            UnlockChapterLoading();
             await DisplayAlert("Ошибка.", "Отправьте код ошибки разработчику:\n\n" + ex.ToString(), "ok");
         }
+    }
+
+    /// <summary>
+    /// A failed load must not leave the reader locked: the flag is cleared and the picker handler
+    /// is attached once again (exactly once, wherever the load stopped).
+    /// </summary>
+    private void UnlockChapterLoading()
+    {
+        isChapterProcessing = false;
+        chaptersPicker.SelectedIndexChanged -= ChaptersPickerSelectedIndexChanged;
+        chaptersPicker.SelectedIndexChanged += ChaptersPickerSelectedIndexChanged;
     }
 
     private async void PrepareCollectionView()
@@ -416,6 +430,7 @@ public partial class NewMangaViewerPage : ContentPage
         }
         catch (Exception ex)
         {
+            UnlockChapterLoading();
             await DisplayAlert("Ошибка.", "Отправьте код ошибки разработчику:\n\n" + ex.ToString(), "ok");
         }
     }
@@ -485,9 +500,10 @@ public partial class NewMangaViewerPage : ContentPage
             else
             {
                 // The end toast is shown once; after that, further calls return silently with the
-                // processing flag left unchanged.
+                // processing flag cleared.
                 if (isEnded == true)
                 {
+                    isChapterProcessing = false;
                     return;
                 }
                 
@@ -498,6 +514,7 @@ public partial class NewMangaViewerPage : ContentPage
         }
         catch (Exception ex)
         {
+            UnlockChapterLoading();
             await DisplayAlert("Ошибка.", "Отправьте код ошибки разработчику:\n\n" + ex.ToString(), "ok");
         }
     }

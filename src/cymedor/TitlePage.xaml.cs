@@ -16,9 +16,10 @@ public partial class TitlePage : ContentPage
         this.manga = manga;
         titleLabel.Text = manga.attributes.title.First().Value;
 
-        // Offline the page shows what lies on the device: a downloaded title's cover.
+        // Offline, or with MangaDex unreachable as the reader checks it, the page shows what lies on the
+        // device: a downloaded title's cover.
         string localCover = App.settings.storage.savePath + "/Manga/" + titleLabel.Text + "/cover.png";
-        if (App.isOnline)
+        if (App.isOnline && MangaDexApi.CheckHealthy())
         {
             LoadOnlineInfo();
         }
