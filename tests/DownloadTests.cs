@@ -78,6 +78,47 @@ public class DownloadTests
     }
 
     [Fact]
+    public void TitleWithoutRussianDownloadsItsEnglishChapters()
+    {
+        var device = PhoneRun.StartUser();
+        App.settings.specials.isEnglishContentEnabled = true;
+        var title = OpenGarden(device, device.Await(MangaDexApi.SearchMangaAsync("knight")).Single());
+        device.Tap(title.All<CheckBox>().Single());
+
+        device.Tap(title.Button("Скачать"));
+
+        Assert.Equal(["0.png", "1.png"], Directory.GetFiles(Saved("Sakura Knight", "1", "1")).Select(Path.GetFileName).Order());
+    }
+
+    [Fact]
+    public void FailedDownloadEndsOnThePanelAndIsNotSaved()
+    {
+        var device = PhoneRun.StartUser();
+        var title = OpenGarden(device);
+        device.Tap(title.All<CheckBox>().First());
+
+        PhoneRun.WithoutData("mangadex/pages/garden-1/2.png", () => device.Tap(title.Button("Скачать")));
+
+        Assert.Equal("Ошибка загрузки!", title.downloadHeader.Text);
+        Assert.Equal("1", title.downloadedPages.Text);
+        Assert.True(title.downloadCloseButton.IsVisible);
+        Assert.Empty(App.profile.folders["Сохраненные"].titles);
+
+        device.Tap(title.downloadCloseButton);
+        PhoneDevice.Web.Online = false;
+        try
+        {
+            device.Tap(title.Button("Скачать"));
+        }
+        finally
+        {
+            PhoneDevice.Web.Online = true;
+        }
+        Assert.Contains("503", title.downloadTips.Text);
+        Assert.True(title.downloadCloseButton.IsVisible);
+    }
+
+    [Fact]
     public void TitleThatWouldLeaveTheMangaFolderIsRefused()
     {
         var device = PhoneRun.StartUser();

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Phone;
 using Stubs;
 
@@ -19,9 +18,6 @@ public static class PhoneRun
         if (fresh && Directory.Exists(Home)) Directory.Delete(Home, true);
         lock (Screen.Messages) Screen.Messages.Clear();
         lock (Screen.Popups) Screen.Popups.Clear();
-        // Each start is a new process, where the app's static download counters begin at zero.
-        foreach (var counter in typeof(cymedor.MangaChapterSaver).GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(field => field.Name.StartsWith("downloaded")))
-            counter.SetValue(null, Activator.CreateInstance(counter.FieldType));
         var device = PhoneDevice.Install(Home, online);
         device.StartApp();
         return device;
@@ -33,6 +29,28 @@ public static class PhoneRun
         var device = Start();
         device.Tap(device.CurrentPage.Button("Начать"));
         return device;
+    }
+
+    // Runs the web stand-ins on their data less one file (the rest linked), as a service that lacks it.
+    public static void WithoutData(string file, Action run)
+    {
+        string data = PhoneDevice.Web.DataFolder, copy = Path.Combine(Home, "web-data");
+        if (Directory.Exists(copy)) Directory.Delete(copy, true);
+        Mirror(data, copy, file.Split('/'));
+        PhoneDevice.Web.DataFolder = copy;
+        try { run(); }
+        finally { PhoneDevice.Web.DataFolder = data; }
+    }
+
+    private static void Mirror(string from, string to, string[] left)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string entry in Directory.GetFileSystemEntries(from))
+        {
+            string name = Path.GetFileName(entry);
+            if (name != left[0]) File.CreateSymbolicLink(Path.Combine(to, name), entry);
+            else if (left.Length > 1) Mirror(entry, Path.Combine(to, name), left[1..]);
+        }
     }
 
     public static IEnumerable<T> All<T>(this Element root) =>

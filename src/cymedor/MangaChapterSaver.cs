@@ -20,8 +20,8 @@ using CSharpShellCore;
 namespace cymedor
 {
     /// <summary>
-    /// Downloads chapters, cover and details of one title. Counters are static and never reset, so
-    /// a second download in the same session keeps counting from the previous totals.
+    /// Downloads chapters, cover and details of one title. Counters are static and start from zero
+    /// with each download.
     /// </summary>
     public static class MangaChapterSaver
     {
@@ -36,10 +36,18 @@ namespace cymedor
 
         /// <summary>
         /// Only chapters whose id is in chapterIds get pages saved, but every chapter of every
-        /// volume is still fetched and counted toward progress.
+        /// volume is still fetched and counted toward progress. A failed request ends the download
+        /// on the status panel, and the title is not listed as saved.
         /// </summary>
         public async static void SaveManga(MangaDex.Manga manga, TitlePage page, List<string> chapterIds)
         {
+            IDispatcherTimer timer = null;
+            try
+            {
+            downloadedChapters = 0;
+            downloadedPages = 0;
+            downloadedSize = 0;
+
             Toast.MakeText("Загрузка...", Toast.ToastLength.Short).Show();
 
             page.downloadTips.Text = "Манга будет сохранена по пути:\n" + App.settings.storage.savePath + "/Manga";
@@ -50,7 +58,7 @@ namespace cymedor
             // 10 seconds.
             DownloadTips tips = await LoadTipsFromServer();
 
-            IDispatcherTimer timer = Application.Current.Dispatcher.CreateTimer();
+            timer = Application.Current.Dispatcher.CreateTimer();
                 timer.Interval = TimeSpan.FromSeconds(10);
                 timer.Tick += async (s, e) =>
                 {
@@ -58,7 +66,9 @@ namespace cymedor
                 };
                 timer.Start();
 
-            MangaDex.VolumesResponse volume = await MangaDexApi.GetMangaVolumesAsync(manga, Languages.ru);
+            // The same language as the reader's and the title page's: Russian unless the title has no
+            // Russian translation.
+            MangaDex.VolumesResponse volume = await MangaDexApi.GetMangaVolumesAsync(manga, manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en);
 
             // The progress bar divides by this value, so it counts all chapters, not only the
             // selected ones.
@@ -89,7 +99,7 @@ namespace cymedor
 
             if (!Directory.Exists(localPath)) Directory.CreateDirectory(localPath);
             // Marks the folder so media scanners skip the pages.
-            if (!File.Exists(localPath + "/.NOMEDIA")) File.Create(localPath + "/.NOMEDIA");
+            if (!File.Exists(localPath + "/.NOMEDIA")) File.Create(localPath + "/.NOMEDIA").Dispose();
 
             // Volumes and chapters are walked in reverse order of the dictionaries.
             foreach (var volumeK in volume.volumes.Values.Reverse())
@@ -124,7 +134,7 @@ namespace cymedor
             }
 
             string json = JsonConvert.SerializeObject(manga);
-            HttpClient httpClient = new HttpClient();
+            using HttpClient httpClient = new HttpClient();
             string coverLink = await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.original);
             byte[] data = await httpClient.GetByteArrayAsync(coverLink);
 
@@ -147,7 +157,16 @@ namespace cymedor
 
             page.downloadHeader.Text = "Загрузка завершена!";
             page.downloadTips.Text = "Теперь Вы можете читать тайтл без наличия интернета.";
-            
+            }
+            catch (Exception ex)
+            {
+                timer?.Stop();
+                page.downloadCloseButton.IsVisible = true;
+                page.downloadPauseButton.IsVisible = false;
+
+                page.downloadHeader.Text = "Ошибка загрузки!";
+                page.downloadTips.Text = ex.Message;
+            }
         }
 
 
@@ -183,7 +202,7 @@ namespace cymedor
                     return;
                 }
             }
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                      
                 // Creates the chapter folder on first page; no effect if it already exists.
                 Directory.CreateDirectory(savePath);
@@ -199,7 +218,9 @@ namespace cymedor
                 }
                 catch (Exception ex)
                 {
+                    // A missing page ends the download, so the title is not saved with a gap.
                     Console.WriteLine("Ошибка при скачивании панели: " + ex.ToString());
+                    throw;
                 }
 
 
