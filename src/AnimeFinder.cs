@@ -81,8 +81,8 @@ public static class AnimeFinder
     {
         try
         {
-            // Any exception here, including a failed title lookup, makes this method return null
-            // rather than a popup, so callers of the search must handle a null result.
+            // Any exception here, including a failed title lookup, is shown in the popup, as in the
+            // search itself.
             var mes = await AnilistAPI.GetTitleByIdAsync((string)data["anilist"]);
 
             // Title fallback order is English, then Romaji, then native title, then the matched
@@ -112,6 +112,6 @@ public static class AnimeFinder
 
             return new NotificationPopup("Результат", $"Название: {title}\nСерия: {episode}\nТочность: {similarity:P1}\nОтрывок: {screenshotTime}", image);
         }
-        catch (Exception e) { return null; }
+        catch (Exception e) { return new NotificationPopup("Произошла ошибка", $"{e.Message}"); }
     }
 }

@@ -71,6 +71,8 @@ public class AnimeTests
         Assert.Equal("Название: Kiri no Sakura\nСерия: 1\nТочность: 100.0 %\nОтрывок: 00:01:02", Found(device, Path.Combine(frames, "mist-01.png")));
         Assert.Equal("Аниме не найдено.", Found(device, Path.Combine(PhoneDevice.Web.DataFolder, "mangadex", "covers", "sakura-garden", "cover.png")));
         Assert.Equal("Файл не выбран.", Found(device, ""));
+        PhoneRun.WithoutData("anilist/media.json", () =>
+            Assert.Equal("Response status code does not indicate success: 500 (Internal Server Error).", Found(device, Path.Combine(frames, "bloom-05.png"))));
 
         PhoneDevice.Web.Online = false;
         try

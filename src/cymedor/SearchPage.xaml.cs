@@ -56,15 +56,7 @@ public partial class SearchPage : ContentPage
 
     private async void FindAnimeByFrame(object sender, EventArgs e)
     {
-        NotificationPopup popup = await AnimeFinder.PickAndSearchAnimeAsync();
-        if (popup != null)
-        {
-            this.ShowPopup(popup);
-        }
-        else
-        {
-            Toast.MakeText("Не удалось получить данные о найденном аниме").Show();
-        }
+        this.ShowPopup(await AnimeFinder.PickAndSearchAnimeAsync());
     }
 
     private Frame CreateTitleCard(string coverLink, string title, Func<Page> titlePage)
