@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.ImageSources;
 using CommunityToolkit.Maui.Views;
 using cymedor;
 using Newtonsoft.Json;
+using Phone;
 using Stubs;
 
 namespace Tests;
@@ -53,6 +54,18 @@ public class ProfileTests
     }
 
     [Fact]
+    public void EmptyProfileFileGivesAFreshProfile()
+    {
+        PhoneRun.StartUser();
+        File.WriteAllText(ProfileManager.savePath, "");
+
+        var device = PhoneRun.Start(fresh: false);
+
+        Assert.IsType<ProfilePage>(device.Shown());
+        Assert.Equal("unknown", Saved().userName);
+    }
+
+    [Fact]
     public void EmptyOrUnchangedNameIsNotSaved()
     {
         var device = PhoneRun.StartUser();
@@ -89,6 +102,15 @@ public class ProfileTests
         Assert.Equal(AvatarSource.storage, Saved().avatarSource);
         Assert.Equal([1, 2, 3], File.ReadAllBytes(Path.Combine(PhoneRun.Home, "photo.png")));
         Assert.False(File.Exists(Path.Combine(PhoneRun.Home, "avatar3.png")));
+
+        // The avatar file cannot be written where a folder of its name stands: an alert, no crash.
+        Directory.CreateDirectory(Path.Combine(PhoneRun.Home, "cover.png"));
+        device.Tap(page.avatar);
+        device.Choose("Выбрать с устройства");
+        device.FilePicker.Pending.SetResult(Path.Combine(PhoneDevice.Web.DataFolder, "mangadex", "covers", "sakura-garden", "cover.png"));
+        device.Ui.Settle();
+        Assert.StartsWith("alert: Ошибка: System.UnauthorizedAccessException", Screen.Messages.Last());
+        device.Choose("Ok");
 
         device.Tap(page.avatar);
         device.Choose("Gravatar");

@@ -41,7 +41,7 @@ public partial class DefaultAvatarsPage : ContentPage
 			// Order matters: the profile is marked as using an app avatar, the file is copied and
 			// the profile saved before the profile page reloads the avatar.
 			App.profile.avatarSource = AvatarSource.app;
-			AvatarsManager.CopyPhotoToInternalStorage(Path.GetFileName(filePath), Ui.GetAsset(filePath));
+			await AvatarsManager.CopyPhotoToInternalStorage(Path.GetFileName(filePath), Ui.GetAsset(filePath));
 			await App.profile.SaveProfile();
 			profilePage.avatar.ImageSource = AvatarsManager.LoadAvatar();
 			await Navigation.PopModalAsync();

@@ -73,11 +73,12 @@ public class AvatarsManager
     }
 
     /// <summary>
-    /// async void: callers cannot await it, so SaveProfile may finish after the caller has already
-    /// moved on. The previous avatar file is deleted before avatarPath is overwritten; if the new
-    /// name matches the old one, the file is deleted and then recreated.
+    /// Callers that do not await it may move on before SaveProfile finishes; ChooseFromStorage
+    /// awaits it, so a failed copy reaches its error alert. The previous avatar file is deleted
+    /// before avatarPath is overwritten; if the new name matches the old one, the file is deleted
+    /// and then recreated.
     /// </summary>
-    public static async void CopyPhotoToInternalStorage(string fileName, Stream fileStream)
+    public static async Task CopyPhotoToInternalStorage(string fileName, Stream fileStream)
     {
         using var stream = fileStream;
         // старый аватар нужно удалить
@@ -99,7 +100,7 @@ public class AvatarsManager
             try
             {
                 // Blocks on the read stream synchronously before copying it.
-                CopyPhotoToInternalStorage(result.FileName, result.OpenReadAsync().Result);
+                await CopyPhotoToInternalStorage(result.FileName, result.OpenReadAsync().Result);
                 App.profile.avatarSource = AvatarSource.storage;
                 // The avatar is loaded twice, once before saving and once after.
                 page.avatar.ImageSource = LoadAvatar();
