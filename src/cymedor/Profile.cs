@@ -21,6 +21,9 @@ namespace cymedor
 
         public List<string> redTags = new List<string>();
 
+        // One write of the profile file at a time; a save that is not awaited may overlap the next.
+        private static readonly SemaphoreSlim saveLock = new SemaphoreSlim(1, 1);
+
         /// <summary>
         /// Folder creator names are refreshed before saving so the stored folders carry the new
         /// name.
@@ -37,9 +40,17 @@ namespace cymedor
 
         public async Task SaveProfile()
         {
-            string json = JsonConvert.SerializeObject(this);
+            await saveLock.WaitAsync();
+            try
+            {
+                string json = JsonConvert.SerializeObject(this);
 
-            await File.WriteAllTextAsync(ProfileManager.savePath, json);
+                await File.WriteAllTextAsync(ProfileManager.savePath, json);
+            }
+            finally
+            {
+                saveLock.Release();
+            }
             
             Console.WriteLine("Профиль сохранен в " + DateTime.Now.ToShortTimeString());
         }

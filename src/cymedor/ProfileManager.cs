@@ -52,13 +52,13 @@ namespace cymedor
         }
 
         /// <summary>
-        /// Missing file creates and saves a fresh profile instead of failing.
+        /// A missing or empty file (as an interrupted write leaves it) creates and saves a fresh profile
+        /// instead of failing.
         /// </summary>
         public static async Task<Profile> LoadProfile()
         {
-            if (File.Exists(savePath))
+            if (File.Exists(savePath) && JsonConvert.DeserializeObject<Profile>(File.ReadAllText(savePath)) is Profile profile)
             {
-                Profile profile = JsonConvert.DeserializeObject<Profile>(File.ReadAllText(savePath));
                 Console.WriteLine("Учетная запись " + profile.userName + " загружена.");
 
                 return profile;
