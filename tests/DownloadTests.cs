@@ -106,14 +106,7 @@ public class DownloadTests
 
         device.Tap(title.downloadCloseButton);
         PhoneDevice.Web.Online = false;
-        try
-        {
-            device.Tap(title.Button("Скачать"));
-        }
-        finally
-        {
-            PhoneDevice.Web.Online = true;
-        }
+        device.Tap(title.Button("Скачать"));
         Assert.Contains("503", title.downloadTips.Text);
         Assert.True(title.downloadCloseButton.IsVisible);
     }

@@ -215,20 +215,14 @@ public class MangaTests
         var device = PhoneRun.StartUser();
         OpenGarden(device);
         PhoneDevice.Web.Online = false;
-        try
-        {
-            Read(device);
-            Assert.True(PhoneRun.Showed("alert: Ошибка: Похоже, что нет загруженных глав. [ОК]"));
-            device.Choose("ОК");
-            Assert.IsType<TitlePage>(device.CurrentPage);
 
-            string chapter = DownloadedChapter("1", "2", "0.png");
-            Assert.Equal([Path.Combine(chapter, "0.png")], Pages(Read(device)));
-        }
-        finally
-        {
-            PhoneDevice.Web.Online = true;
-        }
+        Read(device);
+        Assert.True(PhoneRun.Showed("alert: Ошибка: Похоже, что нет загруженных глав. [ОК]"));
+        device.Choose("ОК");
+        Assert.IsType<TitlePage>(device.CurrentPage);
+
+        string chapter = DownloadedChapter("1", "2", "0.png");
+        Assert.Equal([Path.Combine(chapter, "0.png")], Pages(Read(device)));
     }
 
     [Fact]
