@@ -75,13 +75,6 @@ public class AnimeTests
             Assert.Equal("Response status code does not indicate success: 500 (Internal Server Error).", Found(device, Path.Combine(frames, "bloom-05.png"))));
 
         PhoneDevice.Web.Online = false;
-        try
-        {
-            Assert.Equal("ServiceUnavailable", Found(device, Path.Combine(frames, "bloom-05.png")));
-        }
-        finally
-        {
-            PhoneDevice.Web.Online = true;
-        }
+        Assert.Equal("ServiceUnavailable", Found(device, Path.Combine(frames, "bloom-05.png")));
     }
 }
