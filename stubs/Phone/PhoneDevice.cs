@@ -34,13 +34,13 @@ public class PhoneDevice : IMauiContext
     public IServiceProvider Services { get; private set; }
     public IMauiHandlersFactory Handlers => null;
 
-    // Steps 1 to 3: the device folder behind HOME, the web services and the device's services.
+    // The device folder behind HOME, the web services and the device's services.
     public static PhoneDevice Install(string home, bool online = true)
     {
         var device = Current = new PhoneDevice();
         device.Home = Directory.CreateDirectory(home).FullName;
         Environment.SetEnvironmentVariable("HOME", device.Home);
-        // Step 2: the web services, answering only while the device has a network.
+        // The web services, answering only while the device has a network.
         if (Web == null && WebApis.Server.Services.Keys.Any(variable => string.IsNullOrEmpty(Environment.GetEnvironmentVariable(variable))))
         {
             Web = new WebApis.Server();
@@ -74,7 +74,7 @@ public class PhoneDevice : IMauiContext
         return device;
     }
 
-    // Step 5: the app's own start, its window, and handlers for what it shows.
+    // The app's own start, its window, and handlers for what it shows.
     public void StartApp()
     {
         var mauiApp = cymedor.MauiProgram.CreateMauiApp();
