@@ -4,7 +4,7 @@ using Stubs;
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { UpsideDownCake = 34 }
+    public enum BuildVersionCodes { S = 31, UpsideDownCake = 34 }
 
     public static class Build
     {

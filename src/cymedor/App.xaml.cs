@@ -16,8 +16,6 @@ public partial class App : Application
         InitializeComponent();
         if (VersionTracking.IsFirstLaunchEver)
         {
-            var mergedDictionaries = this.Resources.MergedDictionaries;
-            var themesDictionary = new ResourceDictionary();
             var curTheme = Themes.themesDictionary["Lilac"];
             this.Resources["Primary"] = Color.FromHex(curTheme.primary);
             this.Resources["Secondary"] = Color.FromHex(curTheme.secondary);
@@ -54,12 +52,12 @@ public partial class App : Application
     {
         // materialYouColors is filled only on Android 12 (API 31) or later, so the branch below
         // checks the same level before reading it.
-        if ((int)Build.VERSION.SdkInt >= 31)
+        if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
         {
             materialYouColors = new ResourceDictionary();
             IMaterialColorService.Current.Initialize(materialYouColors);
         }
-        if (settings.customization.dynamicColorsEnabled && (int)Build.VERSION.SdkInt >= 31)
+        if (settings.customization.dynamicColorsEnabled && Build.VERSION.SdkInt >= BuildVersionCodes.S)
         {
             Resources["Primary"] = materialYouColors["OnPrimary"];
             Resources["Secondary"] = materialYouColors["Primary"];
