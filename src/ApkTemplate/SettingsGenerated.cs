@@ -117,7 +117,7 @@ namespace ApkTemplate
                             using (var pdbAssetStream = activity.Assets.OpenNonAssetFd(pdbEntries.FullName).CreateInputStream())
                             using (var fileStream = new FileStream(Path.Combine(symbolsDir, pdbEntries.Name), FileMode.Create, FileAccess.ReadWrite))
                             {
-                                ((dynamic)pdbAssetStream).CopyTo(fileStream);
+                                pdbAssetStream.CopyTo(fileStream);
 
                                 // A missing .dll asset throws, which is what sends the copy to the
                                 // .exe fallback.
@@ -125,13 +125,13 @@ namespace ApkTemplate
                                 {
                                     using (var peAssetStream = activity.Assets.OpenNonAssetFd(Path.ChangeExtension(pdbEntries.FullName, ".dll")).CreateInputStream())
                                     using (var managedStream = new FileStream(Path.Combine(symbolsDir, pdbEntries.Name.Replace(".pdb", ".dll")), FileMode.Create, FileAccess.ReadWrite))
-                                        ((dynamic)peAssetStream).CopyTo(managedStream);
+                                        peAssetStream.CopyTo(managedStream);
                                 }
                                 catch
                                 {
                                     using (var peAssetStream = activity.Assets.OpenNonAssetFd(Path.ChangeExtension(pdbEntries.FullName, ".exe")).CreateInputStream())
                                     using (var managedStream = new FileStream(Path.Combine(symbolsDir, pdbEntries.Name.Replace(".pdb", ".exe")), FileMode.Create, FileAccess.ReadWrite))
-                                        ((dynamic)peAssetStream).CopyTo(managedStream);
+                                        peAssetStream.CopyTo(managedStream);
                                 }
                             }
                         }

@@ -104,9 +104,8 @@ public partial class AnimeEpisodesPage : ContentPage
             // an external video player can take it; elsewhere the system launcher opens it.
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
-                Android.Net.Uri u = Android.Net.Uri.Parse(url);
                 var intent = new Intent(Intent.ActionView);
-                intent.SetDataAndType(u, "application/vnd.apple.mpegurl");
+                intent.SetDataAndType(Android.Net.Uri.Parse(url), "application/vnd.apple.mpegurl");
                 Microsoft.Maui.ApplicationModel.Platform.CurrentActivity?.StartActivity(intent);
             }
             else
@@ -149,7 +148,7 @@ public partial class AnimeEpisodesPage : ContentPage
 
 		// Colours come from the current theme when the card is built, so a later theme change does
 		// not recolour existing cards.
-		Frame frame = new()
+		return new Frame()
 		{
 			BackgroundColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].tertiary),
 			Padding = 0,
@@ -157,7 +156,6 @@ public partial class AnimeEpisodesPage : ContentPage
 			Content = layout,
 			BorderColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].primary)
 		};
-		return frame;
 	}
 
 	private async Task<Button> CreateResolutionMark(string quality, Color color)

@@ -39,11 +39,10 @@ public class NotifyManager
             BackgroundColor = Color.FromHex(Themes.themesDictionary[App.settings.customization.appTheme].tertiary)
         };
 
-        var notifyNode = new Border
+        return new Border
         {
             Content = vert,
 
         };
-        return notifyNode;
     }
 }

@@ -132,9 +132,8 @@ public static class Animations
         foreach (Button folder in folders)
         {
             // Opacity has to be reset to 0 first, or FadeTo(1) has nothing to animate.
-            View folderView = folder as View;
-            folderView.Opacity = 0;
-            folderView.FadeTo(1, 250, Easing.CubicOut);
+            folder.Opacity = 0;
+            folder.FadeTo(1, 250, Easing.CubicOut);
         }
     }
 
