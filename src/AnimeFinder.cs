@@ -24,7 +24,7 @@ public static class AnimeFinder
 
             if (file is null)
             {
-                return new NotificationPopup("А где?", $"Файл не выбран.");
+                return new NotificationPopup("А где?", "Файл не выбран.");
             }
 
             using var client = new HttpClient();
@@ -40,7 +40,7 @@ public static class AnimeFinder
             var response = await client.PostAsync(ApiUrl, form);
             if (!response.IsSuccessStatusCode)
             {
-                return new NotificationPopup("Ошибка", $"{response.StatusCode.ToString()}");
+                return new NotificationPopup("Ошибка", response.StatusCode.ToString());
             }
 
             var jsonResponse = await response.Content.ReadAsStringAsync();
@@ -48,7 +48,7 @@ public static class AnimeFinder
         }
         catch (Exception ex)
         {
-            return new NotificationPopup("Произошла ошибка", $"{ex.Message}");
+            return new NotificationPopup("Произошла ошибка", ex.Message);
         }
     }
 
@@ -112,6 +112,6 @@ public static class AnimeFinder
 
             return new NotificationPopup("Результат", $"Название: {title}\nСерия: {episode}\nТочность: {similarity:P1}\nОтрывок: {screenshotTime}", image);
         }
-        catch (Exception e) { return new NotificationPopup("Произошла ошибка", $"{e.Message}"); }
+        catch (Exception e) { return new NotificationPopup("Произошла ошибка", e.Message); }
     }
 }

@@ -29,10 +29,10 @@ public partial class AnimeEpisodesPage : ContentPage
 		// zero or negative total.
 		if((anime.type.length??0) > 0 && (anime.type.episodes??0) > 0)
 		{
-			episodesInfo.Text = $"Тайтл содержит {anime.type.episodes.ToString()} серий по {anime.type.length.ToString()} минут.";
+			episodesInfo.Text = $"Тайтл содержит {anime.type.episodes} серий по {anime.type.length} минут.";
 			// Minutes split into hours and remainder, e.g. 24 episodes of 23 minutes is 552
 			// minutes, shown as 9 hours 12 minutes.
-			estimatedIndo.Text = $"Примерное время просмотра: {(length/60).ToString()} часа(-ов) {(length % 60).ToString()} минут.";
+			estimatedIndo.Text = $"Примерное время просмотра: {length/60} часа(-ов) {length % 60} минут.";
 		}
 		else
 		{
