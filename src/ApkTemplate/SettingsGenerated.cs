@@ -62,12 +62,12 @@ namespace ApkTemplate
                 if (e is TargetInvocationException) e = e.InnerException;
 
                 // AggregateException is a useless wrapper, unwrap its content
-                var queueGuard = 0;
+                var unwrapGuard = 0;
                 while (e is AggregateException ae && ae.InnerException != null)
                 {
                     // Caps unwrapping at about 16 levels; past that the original exception is
                     // reported instead of a deep inner one.
-                    if (queueGuard++ > 15)
+                    if (unwrapGuard++ > 15)
                     {
                         // too much exceptions is a sign that something went wrong
                         e = exception;
@@ -84,23 +84,23 @@ namespace ApkTemplate
                 var symbolsDir = Path.Combine(activity.CacheDir.AbsolutePath, ".assemblies");
                 Directory.CreateDirectory(symbolsDir);
 
-                Type symboricatorType = null;
-                Type traceInterpretorType = null;
+                Type symbolicatorType = null;
+                Type stackTraceDecoratorType = null;
                 // Stops at the first loaded assembly defining Sharpener.Symbolicator and takes the
                 // decorator type from that same assembly; if none is found, the null type throws
                 // below.
                 foreach (var asm in AssemblyLoadContext.Default.Assemblies)
                 {
-                    if ((symboricatorType = asm.GetType("Sharpener.Symbolicator")) != null)
+                    if ((symbolicatorType = asm.GetType("Sharpener.Symbolicator")) != null)
                     {
-                        traceInterpretorType = asm.GetType("Crash.StackTraceDecorator");
+                        stackTraceDecoratorType = asm.GetType("Crash.StackTraceDecorator");
                         break;
                     }
                 }
                 // These setters are non-public static properties, so BindingFlags must keep
                 // NonPublic and Static or GetProperty returns null.
-                symboricatorType.GetProperty("FallbackDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, symbolsDir);
-                symboricatorType.GetProperty("FallbackAssemblyName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AssemblyName);
+                symbolicatorType.GetProperty("FallbackDirectory", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, symbolsDir);
+                symbolicatorType.GetProperty("FallbackAssemblyName", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, AssemblyName);
 
                 var packageInfo = activity.PackageManager.GetPackageInfo(activity.PackageName, Android.Content.PM.PackageInfoFlags.MatchAll);
                 var apkSource = packageInfo.ApplicationInfo.SourceDir;
@@ -108,14 +108,14 @@ namespace ApkTemplate
                 {
                     // Only .pdb files under assemblies/ in the installed package are copied; each
                     // is paired with a .dll, or failing that an .exe, of the same name.
-                    foreach (var pdbEntries in zip.Entries?.Where(x => x.FullName.StartsWith("assemblies/") && x.FullName.EndsWith(".pdb")))
+                    foreach (var pdbEntry in zip.Entries?.Where(x => x.FullName.StartsWith("assemblies/") && x.FullName.EndsWith(".pdb")))
                     {
                         try
                         {
                             // FileMode.Create overwrites symbols left by an earlier crash, so the
                             // cache folder can be reused.
-                            using (var pdbAssetStream = activity.Assets.OpenNonAssetFd(pdbEntries.FullName).CreateInputStream())
-                            using (var fileStream = new FileStream(Path.Combine(symbolsDir, pdbEntries.Name), FileMode.Create, FileAccess.ReadWrite))
+                            using (var pdbAssetStream = activity.Assets.OpenNonAssetFd(pdbEntry.FullName).CreateInputStream())
+                            using (var fileStream = new FileStream(Path.Combine(symbolsDir, pdbEntry.Name), FileMode.Create, FileAccess.ReadWrite))
                             {
                                 pdbAssetStream.CopyTo(fileStream);
 
@@ -123,14 +123,14 @@ namespace ApkTemplate
                                 // .exe fallback.
                                 try
                                 {
-                                    using (var peAssetStream = activity.Assets.OpenNonAssetFd(Path.ChangeExtension(pdbEntries.FullName, ".dll")).CreateInputStream())
-                                    using (var managedStream = new FileStream(Path.Combine(symbolsDir, pdbEntries.Name.Replace(".pdb", ".dll")), FileMode.Create, FileAccess.ReadWrite))
+                                    using (var peAssetStream = activity.Assets.OpenNonAssetFd(Path.ChangeExtension(pdbEntry.FullName, ".dll")).CreateInputStream())
+                                    using (var managedStream = new FileStream(Path.Combine(symbolsDir, pdbEntry.Name.Replace(".pdb", ".dll")), FileMode.Create, FileAccess.ReadWrite))
                                         peAssetStream.CopyTo(managedStream);
                                 }
                                 catch
                                 {
-                                    using (var peAssetStream = activity.Assets.OpenNonAssetFd(Path.ChangeExtension(pdbEntries.FullName, ".exe")).CreateInputStream())
-                                    using (var managedStream = new FileStream(Path.Combine(symbolsDir, pdbEntries.Name.Replace(".pdb", ".exe")), FileMode.Create, FileAccess.ReadWrite))
+                                    using (var peAssetStream = activity.Assets.OpenNonAssetFd(Path.ChangeExtension(pdbEntry.FullName, ".exe")).CreateInputStream())
+                                    using (var managedStream = new FileStream(Path.Combine(symbolsDir, pdbEntry.Name.Replace(".pdb", ".exe")), FileMode.Create, FileAccess.ReadWrite))
                                         peAssetStream.CopyTo(managedStream);
                                 }
                             }
@@ -141,11 +141,11 @@ namespace ApkTemplate
                     // Decorate and Symbolicate are found by reflection, so renaming them or
                     // changing their parameters fails only at run time; any failure here falls
                     // through to the plain ToString result.
-                    string destack = traceInterpretorType.GetMethod("Decorate", BindingFlags.Static | BindingFlags.Public).Invoke(null, new[] { e }) as string;
+                    string decoratedStack = stackTraceDecoratorType.GetMethod("Decorate", BindingFlags.Static | BindingFlags.Public).Invoke(null, new[] { e }) as string;
                     // The last argument is true unless the error came from CSharpShellCore with no
                     // target site, or with a target site whose declaring assembly is named
                     // CSharpShell.
-                    var symbolicatedString = symboricatorType.GetMethod("Symbolicate", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[] { symbolsDir, e.Source, destack.Replace("\r\n", "\n").Split("\n"), e.Source != "CSharpShellCore" || e.TargetSite != null && e.TargetSite.DeclaringType.Assembly.GetName().Name != "CSharpShell" }) as string;
+                    var symbolicatedString = symbolicatorType.GetMethod("Symbolicate", BindingFlags.Static | BindingFlags.Public).Invoke(null, new object[] { symbolsDir, e.Source, decoratedStack.Replace("\r\n", "\n").Split("\n"), e.Source != "CSharpShellCore" || e.TargetSite != null && e.TargetSite.DeclaringType.Assembly.GetName().Name != "CSharpShell" }) as string;
                     return symbolicatedString;
                 }
             }
