@@ -68,11 +68,11 @@ namespace cymedor
 
             // The same language as the reader's and the title page's: Russian unless the title has no
             // Russian translation.
-            MangaDex.VolumesResponse volume = await MangaDexApi.GetMangaVolumesAsync(manga, manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en);
+            MangaDex.VolumesResponse volumesResponse = await MangaDexApi.GetMangaVolumesAsync(manga, manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en);
 
             // The progress bar divides by this value, so it counts all chapters, not only the
             // selected ones.
-            totalChapters = await MangaDexApi.GetMangaChaptersCount(volume);
+            totalChapters = await MangaDexApi.GetMangaChaptersCount(volumesResponse);
 
             page.downloadTotalProgress.Text = totalChapters.ToString();
 
@@ -102,20 +102,20 @@ namespace cymedor
             if (!File.Exists(localPath + "/.NOMEDIA")) File.Create(localPath + "/.NOMEDIA").Dispose();
 
             // Volumes and chapters are walked in reverse order of the dictionaries.
-            foreach (var volumeK in volume.volumes.Values.Reverse())
+            foreach (var volumeData in volumesResponse.volumes.Values.Reverse())
             {
-                foreach (var chapterK in volumeK.chapters.Values.Reverse())
+                foreach (var chapterData in volumeData.chapters.Values.Reverse())
                 {
-                    var chapterResponse = await MangaDexApi.GetMangaChapter(chapterK.id);
+                    var chapterResponse = await MangaDexApi.GetMangaChapter(chapterData.id);
 
                     for (int i = 0; i < chapterResponse.chapter.data.Count; i++)
                     {
-                        if (chapterIds.Contains(chapterK.id))
+                        if (chapterIds.Contains(chapterData.id))
                         {
                             await SaveImage(
                             manga.attributes.title.First().Value,
-                            volumeK.volume,
-                            chapterK.chapter,
+                            volumeData.volume,
+                            chapterData.chapter,
                             chapterResponse,
                             i);
 

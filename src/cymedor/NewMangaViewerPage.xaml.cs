@@ -381,16 +381,16 @@ public partial class NewMangaViewerPage : ContentPage
     private void PrepareChaptersPicker()
     {
         Console.WriteLine("Готовлю пикер глав...");
-        List<string> images = new List<string>();
+        List<string> chapterTitles = new List<string>();
 
         foreach (ContentData data in contentList)
         {
             // Picker entries line up with contentList indices, so SelectedIndex can be used
             // directly as historyData.contentIndex.
-            images.Add("Том: " + data.volume.volume + "   Глава: " + data.chapter.chapter);
+            chapterTitles.Add("Том: " + data.volume.volume + "   Глава: " + data.chapter.chapter);
         }
             
-        chaptersPicker.ItemsSource = images;
+        chaptersPicker.ItemsSource = chapterTitles;
         chaptersPicker.SelectedIndex = historyData.contentIndex;
     }
     
@@ -415,15 +415,15 @@ public partial class NewMangaViewerPage : ContentPage
 
             // A downloaded copy takes priority over the network: the API is called only when the
             // volume/chapter folder is missing.
-            bool isHaveToLocalStorage = Directory.Exists(App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + contentList[historyData.contentIndex].volume.volume + "/"
+            bool isInLocalStorage = Directory.Exists(App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + contentList[historyData.contentIndex].volume.volume + "/"
                                           + contentList[historyData.contentIndex].chapter.chapter);
 
-            if (isHaveToLocalStorage == false)
+            if (isInLocalStorage == false)
             {
                 chapterResponse = await Task.Run(async () => await MangaDexApi.GetMangaChapter(contentList[chaptersPicker.SelectedIndex].chapter.id));
             }
             
-            await FillObservableCollection(isHaveToLocalStorage);        
+            await FillObservableCollection(isInLocalStorage);        
            
             collectionView.ScrollTo(0, position: ScrollToPosition.Start, animate: true);
             await App.profile.SaveProfile();
@@ -455,10 +455,10 @@ public partial class NewMangaViewerPage : ContentPage
             // The folder of the next chapter (the current one's after the last) decides how the next
             // chapter is loaded.
             ContentData nextContent = contentList.ElementAtOrDefault(historyData.contentIndex + 1) ?? contentList[historyData.contentIndex];
-            bool isHaveToLocalStorage = Directory.Exists(App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + nextContent.volume.volume + "/"
+            bool isInLocalStorage = Directory.Exists(App.settings.storage.savePath + "/Manga/" + manga.attributes.title.First().Value + "/" + nextContent.volume.volume + "/"
                                                          + nextContent.chapter.chapter);
             
-            if (App.isOnline == false && isHaveToLocalStorage == false)
+            if (App.isOnline == false && isInLocalStorage == false)
             {
                 Toast.MakeText("Отсутствует подключение к интернету", Toast.ToastLength.Short).Show();
                 return;
@@ -481,7 +481,7 @@ public partial class NewMangaViewerPage : ContentPage
                     imagesSource.Clear();
                 }
                 
-                if (isHaveToLocalStorage == false)
+                if (isInLocalStorage == false)
                 {
                     // The index is advanced inside the request, so historyData already points to
                     // the next chapter when the picker and the toast read it.
@@ -494,7 +494,7 @@ public partial class NewMangaViewerPage : ContentPage
 
                 chaptersPicker.SelectedIndex = historyData.contentIndex;
                 Toast.MakeText("Глава " + contentList[historyData.contentIndex].chapter.chapter + " загружается...", Toast.ToastLength.Short).Show();
-                await FillObservableCollection(isHaveToLocalStorage);
+                await FillObservableCollection(isInLocalStorage);
                 await App.profile.SaveProfile();
             }
             else
@@ -586,7 +586,7 @@ public partial class NewMangaViewerPage : ContentPage
         }
     }
     
-    private bool _secondDoubleTapp = false;
+    private bool _secondDoubleTap = false;
     
     public async void DoubleTapped(object? sender, TappedEventArgs e)
     {
@@ -602,7 +602,7 @@ public partial class NewMangaViewerPage : ContentPage
         {
             // Alternate double taps zoom in and reset to scale 1; the flag flips only after all
             // ten steps have run.
-            if (_secondDoubleTapp == false)
+            if (_secondDoubleTap == false)
             {
                 _currentScale *= multiplicator;
             }
@@ -632,7 +632,7 @@ public partial class NewMangaViewerPage : ContentPage
             // Wait
             await Task.Delay(10);
         }
-        _secondDoubleTapp = !_secondDoubleTapp;
+        _secondDoubleTap = !_secondDoubleTap;
 
         _xOffset = Content.TranslationX;
         _yOffset = Content.TranslationY;
