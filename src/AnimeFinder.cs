@@ -83,16 +83,16 @@ public static class AnimeFinder
         {
             // Any exception here, including a failed title lookup, is shown in the popup, as in the
             // search itself.
-            var mes = await AnilistAPI.GetTitleByIdAsync((string)data["anilist"]);
+            var anilistTitle = await AnilistAPI.GetTitleByIdAsync((string)data["anilist"]);
 
             // Title fallback order is English, then Romaji, then native title, then the matched
             // file name; blank or whitespace-only values are skipped.
-            string title = !string.IsNullOrWhiteSpace(mes.EnglishTitle)
-                ? mes.EnglishTitle
-                : !string.IsNullOrWhiteSpace(mes.RomajiTitle)
-                ? mes.RomajiTitle
-                : !string.IsNullOrWhiteSpace(mes.NativeTitle)
-                ? mes.NativeTitle
+            string title = !string.IsNullOrWhiteSpace(anilistTitle.EnglishTitle)
+                ? anilistTitle.EnglishTitle
+                : !string.IsNullOrWhiteSpace(anilistTitle.RomajiTitle)
+                ? anilistTitle.RomajiTitle
+                : !string.IsNullOrWhiteSpace(anilistTitle.NativeTitle)
+                ? anilistTitle.NativeTitle
                 : !string.IsNullOrWhiteSpace(data["filename"]?.ToString())
                 ? data["filename"]?.ToString()
                 : "Неизвестно";
@@ -100,8 +100,8 @@ public static class AnimeFinder
             string episode = data["episode"].ToString();
             // Total episodes and format are appended only when the episode count is known, e.g. "5
             // из 12, TV".
-            if(mes.Episodes.HasValue)
-                episode+=$" из {mes.Episodes}, {mes.Format}";
+            if(anilistTitle.Episodes.HasValue)
+                episode+=$" из {anilistTitle.Episodes}, {anilistTitle.Format}";
 
             // A missing similarity shows as 0%; the P1 format renders 0.9312 as about 93.1%.
             double similarity = data["similarity"]?.ToObject<double>() ?? 0;

@@ -38,7 +38,7 @@ public class AnimeTests
         var device = PhoneRun.StartUser();
         var page = OpenAnime(device, "Цветение сакуры");
         Assert.Equal("Тайтл содержит 12 серий по 23 минут.", page.FindByName<Label>("episodesInfo").Text);
-        Assert.Equal("Примерное время просмотра: 4 часа(-ов) 36 минут.", page.FindByName<Label>("estimatedIndo").Text);
+        Assert.Equal("Примерное время просмотра: 4 часа(-ов) 36 минут.", page.FindByName<Label>("estimatedInfo").Text);
         var episodes = page.FindByName<VerticalStackLayout>("episodesList").Cast<Frame>().ToList();
         Assert.Equal(["Серия 1: Первый цвет", "Серия 2: Лепестки"], episodes.Select(card => card.All<Label>().Single().Text));
         Assert.Equal(["FHD", "HD", "SD", "Смотреть"], episodes[0].All<Button>().Select(button => button.Text));

@@ -32,7 +32,7 @@ public partial class AnimeEpisodesPage : ContentPage
 			episodesInfo.Text = $"Тайтл содержит {anime.type.episodes} серий по {anime.type.length} минут.";
 			// Minutes split into hours and remainder, e.g. 24 episodes of 23 minutes is 552
 			// minutes, shown as 9 hours 12 minutes.
-			estimatedIndo.Text = $"Примерное время просмотра: {length/60} часа(-ов) {length % 60} минут.";
+			estimatedInfo.Text = $"Примерное время просмотра: {length/60} часа(-ов) {length % 60} минут.";
 		}
 		else
 		{
