@@ -139,8 +139,8 @@ public partial class SettingsPage : ContentPage
                 }
             }
         }
-        IAudioPlayer aaraPlayer = AudioManager.Current.CreatePlayer(cacheFilePath);
-        aaraPlayer.Play();
+        IAudioPlayer araPlayer = AudioManager.Current.CreatePlayer(cacheFilePath);
+        araPlayer.Play();
     }
 
     private async void ToggleHdDownloading(object sender, ToggledEventArgs e)
