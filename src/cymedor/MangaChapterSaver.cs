@@ -66,9 +66,8 @@ namespace cymedor
                 };
                 timer.Start();
 
-            // The same language as the reader's and the title page's: Russian unless the title has no
-            // Russian translation.
-            MangaDex.VolumesResponse volumesResponse = await MangaDexApi.GetMangaVolumesAsync(manga, manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en);
+            // The same language as the reader's and the title page's.
+            MangaDex.VolumesResponse volumesResponse = await MangaDexApi.GetMangaVolumesAsync(manga, MangaDexApi.GetChaptersLanguage(manga));
 
             // The progress bar divides by this value, so it counts all chapters, not only the
             // selected ones.

@@ -43,9 +43,7 @@ public partial class TitlePage : ContentPage
         cover.Source = await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.medium);
         fullscreenCoverImage.Source = await MangaDexApi.GetMangaCoverLink(manga, CoverSizes.original);
 
-        // The same language as the reader's: Russian unless the title has no Russian translation.
-        Languages language = manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en;
-        VolumesResponse volumesResponse = await MangaDexApi.GetMangaVolumesAsync(manga, language);
+        VolumesResponse volumesResponse = await MangaDexApi.GetMangaVolumesAsync(manga, MangaDexApi.GetChaptersLanguage(manga));
 
         foreach (VolumeData volume in volumesResponse.volumes.Values.Reverse())
         {

@@ -59,6 +59,15 @@ namespace MangaDex.Api
                 .ToList();
         }
 
+        /// <summary>
+        /// The language a title's chapters are read and downloaded in: Russian unless the title has no Russian
+        /// translation, as the reader picks it.
+        /// </summary>
+        public static Languages GetChaptersLanguage(Manga manga)
+        {
+            return manga.attributes.availableTranslatedLanguages.Contains("ru") ? Languages.ru : Languages.en;
+        }
+
         public static Task<VolumesResponse> GetMangaVolumesAsync(Manga manga, Languages language)
         {
             return Task.FromResult(Get<VolumesResponse>("/manga/" + manga.id + "/aggregate?translatedLanguage[]=" + language));
